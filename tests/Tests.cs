@@ -19,13 +19,13 @@ public class ProgramTests
         return output;
     }
 
-    static string RunHosts(string dir) => Run("002_hosts/src/bin/Debug/net48/追加hosts映射.exe", dir);
-    static string RunImport(string dir) => Run("001_part/src/bin/Debug/net48/导入配置文件.exe", dir);
+    static string RunHosts(string dir) => Run("追加hosts映射/bin/Debug/net48/追加hosts映射.exe", dir);
+    static string RunImport(string dir) => Run("导入配置文件/bin/Debug/net48/导入配置文件.exe", dir);
 
     static DataRow[] Package()
     {
         var table = new DataTable();
-        table.ReadXml(Path.Combine(Root, "001_part/src/配置文件包.xml"));
+        table.ReadXml(Path.Combine(Root, "导入配置文件/配置文件包.xml"));
         return table.Rows.Cast<DataRow>().ToArray();
     }
 

@@ -25,7 +25,7 @@ namespace 导入配置文件
                    if (updateTime > filetime)
                    {
                        File.WriteAllBytes(path, row.Field<byte[]>("文件内容"));//标准时区，使用UTC时间
-                   };
+                   }
                }else
                {
                    if (!Directory.Exists(Path.GetDirectoryName(path)))

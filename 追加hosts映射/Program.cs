@@ -28,20 +28,20 @@ namespace 追加hosts映射
                         File.SetAttributes(fileName, FileAttributes.Normal);
                     }
                     StreamReader sr = new StreamReader(fileName);
-                    bool flag = false;
+                    bool mappingExists = false;
                     while (!sr.EndOfStream)
                     {
                         string line = sr.ReadLine();
                         if (line.IndexOf("#") != 0 && line.Trim() == content)
                         {
-                            flag = true;
+                            mappingExists = true;
                             break;
                         }
                     }
                     sr.Close();
                     sr.Dispose();
                     //如果文件中不存在该映射则写入
-                    if (!flag)
+                    if (!mappingExists)
                     {
                         using (StreamWriter write = new StreamWriter(fileName, true))
                         {
